@@ -364,20 +364,17 @@ namespace CMSTool
 
 		public void BuildChannels(Microsoft.ContentManagement.Publishing.Channel channel) 
 		{
-			string templateGalleryPath = "";
 			foreach (Channel chan in channel.Channels)
 			{
 				ListViewItem liChannel=null;
 				ListViewItem liCustomProperty=null;
 				ListViewItem liPosting=null;
+				string templateGalleryPath = "";
 				if (chan.DefaultTemplateGallery != null)
 				{
 					templateGalleryPath = chan.DefaultTemplateGallery.Path;
 				}
 
-				// templateGalleryPath is declared outside the loop and is not reset. A channel
-				// with no default gallery therefore shows the previous sibling's gallery path, or
-				// an empty string before any has been found.
 				liChannel = new ListViewItem(new string[]{"Channel",chan.Path, chan.DisplayName, templateGalleryPath, chan.DefaultPostingName},0);
 				// This assumes Parent is not null, which holds because only child channels are
 				// visited here.
@@ -434,7 +431,7 @@ namespace CMSTool
 			else
 			{
 				MessageBox.Show("XML config file doesn't exist",
-					Form.ActiveForm.Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
+					this.Text,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 			}
 
 			cmsApplicationContext.AuthenticateAsUser(UserName, Password, PublishingMode.Update);
@@ -752,11 +749,7 @@ namespace CMSTool
                                 if (template.Name.ToLower().IndexOf("add") >= 0)
                                 {
                                     parentPosting = parentChannel.CreatePosting(template);
-                                    // Only the first case-sensitive "Add" is removed from the
-                                    // name, but the match above is case-insensitive. A template
-                                    // named "addNews" passes the check yet keeps "add", giving
-                                    // "addNews 3" when j is 3.
-                                    parentPosting.Name = template.Name.Replace("Add", "") + " " + j.ToString();
+                                    parentPosting.Name = template.Name.Remove(template.Name.ToLower().IndexOf("add"), 3) + " " + j.ToString();
                                 }
                             }
                             else
@@ -967,6 +960,9 @@ namespace CMSTool
 
 		private void menuItem16_Click(object sender, System.EventArgs e)
 		{
+			this.Cursor = Cursors.WaitCursor;
+			SortChannels(cmsApplicationContext.RootChannel);
+			this.Cursor = Cursors.Arrow;
 		}
 
 		private void menuItem17_Click(object sender, System.EventArgs e)
@@ -1075,6 +1071,7 @@ namespace CMSTool
 		class	SortObject{
 			public String Name;
 			public String Type;
+			public ChannelItem Item;
 		}
 
 		class CompareCI : IComparer
@@ -1110,6 +1107,7 @@ namespace CMSTool
 				sortObject = new SortObject();
 				sortObject.Name = item.Name;
 				sortObject.Type = item.GetType().Name;
+				sortObject.Item = item;
 				arrList.Add(sortObject);
 			}
 			arrList.Sort(new CompareCI());
@@ -1121,10 +1119,7 @@ namespace CMSTool
 			for(int i=0; i< arrList.Count; i++) 
 			{
 				sortObject = (SortObject)arrList[i];
-				// Each child is looked up again by name in AllChildren. If two children share a
-				// name, the indexer returns only one of them, so that item gets written twice and
-				// its duplicate keeps its old ordinal.
-				chan.AllChildren[sortObject.Name].SortOrdinal = i;
+				sortObject.Item.SortOrdinal = i;
 			}
 			arrList.Clear();
 			cmsApplicationContext.CommitAll();

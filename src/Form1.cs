@@ -503,6 +503,7 @@ namespace CMSTool
 			{
 				EditChannel(cmsApplicationContext,(chan));
 			}	
+			cmsApplicationContext.CommitAll();
 		}
 
 		private void EditChannel(CmsApplicationContext CmsContext, Channel objParentChannel)

@@ -190,16 +190,16 @@ namespace CMSTool.Tests
 		[Fact]
 		public void SearchRefusesABlankTemplateName()
 		{
-			string shown = null;
+			bool refused = false;
 			Answer(dialog =>
 			{
 				Control<TextBox>(dialog, null).Text = "  ";
 				Press(dialog, "OK");
-				shown = Control<Label>(dialog, "Required") == null ? null : "Required";
+				refused = dialog.Visible && Control<Label>(dialog, "Required") != null;
 				Press(dialog, "Cancel");
 			});
 			Menu("Tools", "Search");
-			Assert.Equal("Required", shown);
+			Assert.True(refused);
 			Assert.Equal("Channel Path", List.Columns[1].Text);
 		}
 

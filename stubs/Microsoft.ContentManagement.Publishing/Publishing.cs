@@ -276,23 +276,21 @@ namespace Microsoft.ContentManagement.Publishing
 	public class Searches
 	{
 		private CmsApplicationContext context;
-		private XmlDocument doc;
 
 		internal Searches(CmsApplicationContext context)
 		{
 			this.context = context;
-			doc = context.doc;
 		}
 
 		public HierarchyItem GetByPath(string path)
 		{
-			return context.Find(doc.DocumentElement, path);
+			return context.Find(context.doc.DocumentElement, path);
 		}
 
 		public ChannelCollection GetChannelsByCustomProperty(string name, string value)
 		{
 			ChannelCollection channels = new ChannelCollection();
-			foreach (XmlElement channel in doc.SelectNodes("//channel"))
+			foreach (XmlElement channel in context.doc.SelectNodes("//channel"))
 			{
 				CustomProperty property = ((Channel)context.Item(channel)).CustomProperties[name];
 				if (property != null && property.Value == value)
@@ -305,7 +303,7 @@ namespace Microsoft.ContentManagement.Publishing
 		public TemplateGalleryCollection UserTemplateGalleries()
 		{
 			TemplateGalleryCollection galleries = new TemplateGalleryCollection();
-			foreach (XmlElement gallery in doc.DocumentElement.SelectNodes("gallery//gallery"))
+			foreach (XmlElement gallery in context.doc.DocumentElement.SelectNodes("gallery//gallery"))
 				galleries.Add((TemplateGallery)context.Item(gallery));
 			return galleries;
 		}

@@ -290,11 +290,12 @@ namespace Microsoft.ContentManagement.Publishing
 		public ChannelCollection GetChannelsByCustomProperty(string name, string value)
 		{
 			ChannelCollection channels = new ChannelCollection();
-			foreach (XmlElement channel in context.doc.SelectNodes("//channel"))
+			foreach (XmlElement element in context.doc.SelectNodes("//channel"))
 			{
-				CustomProperty property = ((Channel)context.Item(channel)).CustomProperties[name];
+				Channel channel = (Channel)context.Item(element);
+				CustomProperty property = channel.CustomProperties[name];
 				if (property != null && property.Value == value)
-					channels.Add((Channel)context.Item(channel));
+					channels.Add(channel);
 			}
 			return channels;
 		}

@@ -395,9 +395,7 @@ namespace CMSTool
 				//postings
 				foreach (Posting post in chan.Postings)
 				{
-					// This assumes every posting has a template. A null Template throws here and
-					// aborts the whole listing.
-					liPosting = new ListViewItem(new string[]{"Posting",chan.Path, post.Name,post.DisplayName, post.Template.Path },0);
+					liPosting = new ListViewItem(new string[]{"Posting",chan.Path, post.Name,post.DisplayName, post.Template == null ? "" : post.Template.Path },0);
                     liPosting.ForeColor = System.Drawing.Color.Green;
 					listView1.Items.Add(liPosting);
 				}
@@ -570,8 +568,7 @@ namespace CMSTool
 			listView1.Columns.Add(postName);
 
 			this.Cursor = Cursors.WaitCursor;
-			// A new context replaces the static one without disposing the previous instance.
-			// Form1_Closed disposes only the latest context.
+			cmsApplicationContext.Dispose();
 			cmsApplicationContext = new CmsApplicationContext();
 			cmsApplicationContext.AuthenticateAsUser(UserName, Password, PublishingMode.Update);
 			
@@ -686,7 +683,7 @@ namespace CMSTool
 
 				// The template name comparison uses ToLower, so matching is case-insensitive and
 				// culture-dependent.
-				if (posting.Template.Name.ToLower() == searchValue.ToLower()) 
+				if (posting.Template != null && posting.Template.Name.ToLower() == searchValue.ToLower()) 
 				{
 					string[] strValue = { posting.Name, posting.Path, posting.Template.Path,posting.Template.Name};
 					ListViewItem lvItem = new ListViewItem(strValue, 0);
@@ -921,6 +918,7 @@ namespace CMSTool
 					if(result == DialogResult.Yes) 
 					{
 						this.Cursor = Cursors.WaitCursor;
+						DeletePosting(ch);
 						DeletePostings(ch);
 						this.Cursor = Cursors.Arrow;
 						break;

@@ -134,6 +134,27 @@ namespace CMSTool.Tests
 		}
 
 		[Fact]
+		public void StartWithoutConfigWarnsUnderTheFormsTitle()
+		{
+			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml");
+			File.Move(config, config + ".off");
+			form.Hide();
+			Application.DoEvents();
+			Form1 started = new Form1();
+			try
+			{
+				Answer(dialog => Press(dialog, "OK"));
+				Assert.ThrowsAny<Exception>(delegate { started.Show(); });
+			}
+			finally
+			{
+				started.Dispose();
+				File.Move(config + ".off", config);
+			}
+			Assert.Equal(new string[] { "CMS Tool 2005" }, dialogs.ToArray());
+		}
+
+		[Fact]
 		public void ProcessChannelsListsChannelsPropertiesAndPostings()
 		{
 			Menu("File", "Process", "Channels");
@@ -184,6 +205,21 @@ namespace CMSTool.Tests
 			Assert.Equal(new string[] { "Enter the template name to search for" }, dialogs.ToArray());
 			Assert.Equal(new string[] { "Welcome", "/Channels/www/corporate/Welcome", "/Templates/corporate/news/News", "News" }, Row("Welcome", "/Channels/www/corporate/Welcome"));
 			Assert.NotNull(Find("Annual Report", "/Channels/www/corporate/Annual Report"));
+			Assert.Equal(2, List.Items.Count);
+		}
+
+		[Fact]
+		public void PostingWhoseTemplateIsGoneIsListedAndSkippedBySearch()
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(repository);
+			XmlNode product = doc.SelectSingleNode("//template[@name='Product']");
+			product.ParentNode.RemoveChild(product);
+			doc.Save(repository);
+			Menu("File", "Process", "Channels");
+			Assert.Equal("", Row("Posting", "/Channels/www/sections/news")[4]);
+			Answer(dialog => { Control<TextBox>(dialog, null).Text = "News"; Press(dialog, "OK"); });
+			Menu("Tools", "Search");
 			Assert.Equal(2, List.Items.Count);
 		}
 

@@ -421,8 +421,8 @@ namespace CMSTool
 				this.Cursor = Cursors.WaitCursor;
 				// SelectSingleNode returns null when the element is absent, and InnerText then
 				// throws. The config must contain both Username and Password.
-				UserName = Convert.ToString(xmlDoc.SelectSingleNode("//Username").InnerText);
-				Password = Convert.ToString(xmlDoc.SelectSingleNode("//Password").InnerText);
+				UserName = xmlDoc.SelectSingleNode("//Username").InnerText;
+				Password = xmlDoc.SelectSingleNode("//Password").InnerText;
 
 				this.Cursor = Cursors.Arrow;
 			}
@@ -499,7 +499,7 @@ namespace CMSTool
 		{
 			foreach (Channel chan in cmsApplicationContext.RootChannel.Channels)
 			{
-				EditChannel(cmsApplicationContext,(chan));
+				EditChannel(cmsApplicationContext,chan);
 			}	
 			cmsApplicationContext.CommitAll();
 		}
